@@ -231,6 +231,9 @@ class C_FileSourceMap
                 return false;
             }
 
+            // Marked as checked before its includes, so an include cycle that reaches it again ends.
+            m_SrcFiles[inFile.m_PathName].m_ChangeMark = m_CurrentMark;
+            m_SrcFiles[inFile.m_PathName].m_isChange = false;
             bool isSubFileChanged = false;
             // The loop does not stop at the first change, so every include is visited and gets its
             // mark for this pass.

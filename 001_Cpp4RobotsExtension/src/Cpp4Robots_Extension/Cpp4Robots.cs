@@ -401,7 +401,7 @@ namespace Cpp4Robots_Extension
                 nint hWnd = window.HWnd;
                 // This walks the linked frames up to the top-level IDE window, whose handle is
                 // later passed to the engine as the main window.
-                while(window.Type != EnvDTE.vsWindowType.vsWindowTypeIDE || window.LinkedWindowFrame != null)
+                while(window.Type != EnvDTE.vsWindowType.vsWindowTypeMainWindow || window.LinkedWindowFrame != null)
                 {
                     window = window.LinkedWindowFrame;
                     if (window == null)
