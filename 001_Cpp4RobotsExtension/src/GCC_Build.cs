@@ -50,49 +50,40 @@ class GCC_Build
 
 
         //******************************************************************************************
-        //Determine error line number.
+        //Determine error line number. A drive letter, C:\..., is part of the file name.
         //******************************************************************************************
-        sIndex = sLine.IndexOf(':');
+        sIndex = sLine.IndexOf(':', (sLine.Length > 2 && sLine[1] == ':' && Char.IsLetter(sLine[0])) ? 2 : 0);
         if (sIndex < 0)
         {
             return false;
         }
-        
+        outFile = sLine.Substring(0, sIndex);
+
         int sLinePos = sIndex + 1;
         sIndex = sLine.IndexOf(':', sLinePos);
         if (sIndex < 0)
         {
             return false;
         }
-        // Paths without a drive letter, such as "../source/Main.cpp:71:36: error:", do not fit
-        // this colon layout. The file then becomes "../source/Main.cpp:71" and the column is used
-        // as the line number.
-        outFile = sLine.Substring(0, sIndex);
-
-        sLinePos = sIndex + 1;
-        sIndex = sLine.IndexOf(':', sLinePos);
-        if (sIndex < 0)
+        string sLineNo = sLine.Substring(sLinePos, sIndex - sLinePos);
+        // A line whose second field is not a number, such as "cc1plus: error: ...", names no file.
+        if (UInt32.TryParse(sLineNo, out outLine) == false)
         {
             return false;
         }
-        string sLineNo = sLine.Substring(sLinePos, sIndex - sLinePos);
-        // Throws FormatException if this field is not a number, for example in a line with no
-        // column.
-        outLine = UInt32.Parse(sLineNo);
 
         
         //******************************************************************************************
-        //Determine error and warnning prompt string.
+        //Determine error and warnning prompt string, after the column when there is one.
         //******************************************************************************************
         sLinePos = sIndex + 1;
         sIndex = sLine.IndexOf(':', sLinePos);
-        if (sIndex < 0)
+        if (sIndex >= 0 && UInt32.TryParse(sLine.Substring(sLinePos, sIndex - sLinePos), out uint sColumn) == true)
         {
-            return false;
+            sLinePos = sIndex + 1;
         }
-        // The text is taken after the fourth colon, so it begins with a space followed by the
-        // message.
-        outText = sLine.Substring(sIndex + 1);
+        // The text begins with a space followed by the message.
+        outText = sLine.Substring(sLinePos);
         
         return true;
     }

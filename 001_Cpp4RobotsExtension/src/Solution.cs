@@ -215,20 +215,20 @@ class Solution : AsyncPackage
         }
 
         IVsHierarchy[] sHierarchyProjects = new IVsHierarchy[1];
+        List<IVsHierarchy> sProjects = new List<IVsHierarchy>();
         uint sFetched;
-        // Only the first loaded project is fetched, because the buffer has a single slot and the
-        // loop stops at the first non-null entry. Only that project is updated below.
+        // Every loaded project is fetched, one at a time through the single slot, and updated below.
         while (sEnumHierarchies.Next(1, sHierarchyProjects, out sFetched) == VSConstants.S_OK
                           && sFetched == 1)
         {
             if (sHierarchyProjects.Length != 0 && sHierarchyProjects[0] != null)
             {
-                break;              
+                sProjects.Add(sHierarchyProjects[0]);
             }
         }
 
         bool isConfigChange = false;
-        foreach (IVsHierarchy tmp in sHierarchyProjects)
+        foreach (IVsHierarchy tmp in sProjects)
         {
             if (tmp == null)
             {
