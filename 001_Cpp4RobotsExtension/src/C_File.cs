@@ -71,15 +71,16 @@ class C_File
 
     //***********************************************************************************
     //Get files named by #include "..." lines of this file, which are found under solution directory.
-    //isClearBefore: clear outFiles before adding.
+    //isRecursive: also the files that those files include. This file and a file already in outFiles
+    //are not added again, so files that include each other end.
     //***********************************************************************************
-    public bool Get_IncludeFiles(ref List<C_File> outFiles, bool isClearBefore)
+    public bool Get_IncludeFiles(ref List<C_File> outFiles, bool isRecursive)
     {
-        if (isClearBefore == true)
-        {
-            outFiles.Clear();
-        }
+        return Get_IncludeFiles(ref outFiles, isRecursive, m_PathName);
+    }
 
+    private bool Get_IncludeFiles(ref List<C_File> outFiles, bool isRecursive, string inRootPath)
+    {
         string[] sLines;
         try
         {
@@ -111,7 +112,8 @@ class C_File
 
             C_File sFile = new C_File();
             sFile.m_Name = Path.GetFileName(sLine.Substring(sStart + 1, sEnd - sStart - 1).Replace('\\', '/'));
-            if (C_Utils_Directory.isFileBelongToSolution(sFile.m_Name, out sFile.m_PathName) == false)
+            if (C_Utils_Directory.isFileBelongToSolution(sFile.m_Name, out sFile.m_PathName) == false
+                || sFile.m_PathName == inRootPath || outFiles.Exists(f => f.m_PathName == sFile.m_PathName) == true)
             {
                 continue;
             }
@@ -119,6 +121,10 @@ class C_File
             sFile.m_Size = new FileInfo(sFile.m_PathName).Length;
             sFile.Set_Hash();
             outFiles.Add(sFile);
+            if (isRecursive == true)
+            {
+                sFile.Get_IncludeFiles(ref outFiles, true, inRootPath);
+            }
         }
         return true;
     }

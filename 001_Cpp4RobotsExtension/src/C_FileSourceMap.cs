@@ -182,6 +182,9 @@ class C_FileSourceMap
             { 
                 //The files list had same file path, but file name is different.
                 //Search whether this File include other files.
+                // Marked as checked before its includes, so an include cycle that reaches it again ends.
+                m_SrcFiles[inFile.m_PathName].m_ChangeMark = m_CurrentMark;
+                m_SrcFiles[inFile.m_PathName].m_isChange = true;
                 List<C_File> sIncludeFiles = new List<C_File>();
                 if (inFile.Get_IncludeFiles(ref sIncludeFiles, true) == true)
                 {

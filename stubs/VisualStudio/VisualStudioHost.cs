@@ -3,6 +3,7 @@
 // and runs the menu commands that the user types, one line at a time from standard input. What
 // Visual Studio would show is printed, each line tagged with where it appeared: [Output] (Build
 // pane), [Status], [Progress], [ErrorList], [MessageBox]; the host's own lines are tagged [Host].
+// Input: open FILE, select FILE..., config NAME, one name a menu command, wait, quit; # a comment.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -13,6 +14,8 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Threading;
 using Microsoft.Win32;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Cpp4Robots.Tests")]
 
 static class VisualStudioHost
 {
@@ -120,7 +123,7 @@ static class VisualStudioHost
             if (sWords.Length == 0) continue;
             Print("Host", "> " + sLine.Trim());
             if (sWords[0] == "quit") break;
-            RunLine(sWords);
+            if (sWords[0].StartsWith("#") == false) RunLine(sWords);
         }
         WaitWorkers();
         return 0;
