@@ -78,7 +78,7 @@ class GCC_Build
         //******************************************************************************************
         sLinePos = sIndex + 1;
         sIndex = sLine.IndexOf(':', sLinePos);
-        if (sIndex >= 0 && UInt32.TryParse(sLine.Substring(sLinePos, sIndex - sLinePos), out uint sColumn) == true)
+        if (sIndex >= 0 && UInt32.TryParse(sLine.Substring(sLinePos, sIndex - sLinePos), out _) == true)
         {
             sLinePos = sIndex + 1;
         }

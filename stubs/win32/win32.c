@@ -1,5 +1,5 @@
 /*
- * Stand-in for the few Windows API functions (Kernel32, Shlwapi) that the extension calls, so
+ * Stand-in for the few Windows API functions (Kernel32, Shlwapi) that the extension declares, so
  * that it runs under Mono on Linux. Paths arrive in Windows form: '\' is read as a separator.
  */
 #include <ctype.h>
@@ -98,4 +98,14 @@ int PathRemoveFileSpec(char *ioPath)
         return 0;
     *sep = '\0';
     return 1;
+}
+
+/* Shlwapi: leaves only the last part of the path, either separator. */
+void PathStripPath(char *ioPath)
+{
+    char *sep1 = strrchr(ioPath, '\\'), *sep2 = strrchr(ioPath, '/');
+    char *sep = (sep1 > sep2) ? sep1 : sep2;
+
+    if (sep != NULL && sep[1] != '\0')
+        memmove(ioPath, sep + 1, strlen(sep + 1) + 1);
 }
