@@ -215,12 +215,16 @@ class IdeConfiguration : VCConfiguration, VCCLCompilerTool
         m_Platform = inPlatform;
     }
 
+    private string Condition
+    {
+        get { return "'$(Configuration)|$(Platform)'=='" + m_Name + "|" + m_Platform + "'"; }
+    }
+
     // The elements of the groups whose condition is none or this configuration's.
     private IEnumerable<XElement> Groups(string inGroup)
     {
-        string sCondition = "'$(Configuration)|$(Platform)'=='" + m_Name + "|" + m_Platform + "'";
         return m_Project.m_Xml.Root.Elements(IdeProject.MSBuild + inGroup)
-            .Where(g => g.Attribute("Condition") == null || g.Attribute("Condition").Value.Replace(" ", "") == sCondition);
+            .Where(g => g.Attribute("Condition") == null || g.Attribute("Condition").Value.Replace(" ", "") == Condition);
     }
 
     public string Evaluate(string In)
@@ -247,7 +251,7 @@ class IdeConfiguration : VCConfiguration, VCCLCompilerTool
             XElement sGroup = Groups("ItemDefinitionGroup").FirstOrDefault(g => g.Attribute("Condition") != null);
             if (sGroup == null)
             {
-                sGroup = new XElement(IdeProject.MSBuild + "ItemDefinitionGroup", new XAttribute("Condition", "'$(Configuration)|$(Platform)'=='" + m_Name + "|" + m_Platform + "'"));
+                sGroup = new XElement(IdeProject.MSBuild + "ItemDefinitionGroup", new XAttribute("Condition", Condition));
                 m_Project.m_Xml.Root.Add(sGroup);
             }
             XElement sTool = sGroup.Element(IdeProject.MSBuild + "ClCompile");
@@ -314,9 +318,9 @@ class IdeDte : DTE, DTE2, ToolWindows, UIHierarchy
 
     public void Open(IdeProjectItem inDocument) { m_ActiveDocument = inDocument; }
 
-    public void Select(string[] inWords, IdeSolution inSolution)
+    public void Select(string[] inWords)
     {
-        m_Selection = inWords.Skip(1).Select(w => (object)inSolution.FindItem(w)).ToArray();
+        m_Selection = inWords.Skip(1).Select(w => (object)m_Solution.FindItem(w)).ToArray();
     }
 
     public Window ActiveWindow { get { return m_Window; } }

@@ -156,7 +156,7 @@ static class VisualStudioHost
                 s_Dte.Open(inWords.Length > 1 ? s_Solution.FindItem(inWords[1]) : null);
                 return;
             case "select":
-                s_Dte.Select(inWords, s_Solution);
+                s_Dte.Select(inWords);
                 return;
             case "config":
                 if (inWords.Length > 1) IdeProject.ActiveConfiguration = inWords[1];
