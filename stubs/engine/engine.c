@@ -64,6 +64,11 @@ typedef struct
 static S_BuildText      g_TextCompile;
 static S_BuildText      g_TextLink;
 
+/* The objects compiled for each project, as "name\tobject" entries: Link takes the current
+   project's only, as every project of a solution shares one intermediate folder. */
+static char             **g_Objects;
+static int              g_ObjectCount;
+
 static char             g_Queue[MAX_QUEUE][PATH_SIZE];
 static int              g_QueueCount;
 static int              g_QueueDone;
@@ -329,7 +334,9 @@ int Exp_Build_SetIntermediateDir(int inTargetDeviceType, const char *inDir)
 int Exp_Build_CompileFile(int inTargetDeviceType, const char *inFileName, int isDebug)
 {
     char source[PATH_SIZE], object[PATH_SIZE], engineDir[PATH_SIZE], command[4 * PATH_SIZE];
+    char entry[2 * PATH_SIZE + 2];
     const char *dot;
+    int isHeader, i;
     (void)inTargetDeviceType;
 
     if (g_IntermediateDir[0] == '\0' || Engine_isDir(g_IntermediateDir) == 0)
@@ -338,12 +345,25 @@ int Exp_Build_CompileFile(int inTargetDeviceType, const char *inFileName, int is
     Engine_ObjectFile(source, object);
     Engine_Dir(engineDir);
     dot = strrchr(source, '.');
+    isHeader = (dot != NULL && strcasecmp(dot, ".h") == 0);
+    /* a header is checked alone and writes no object */
     snprintf(command, sizeof(command),
-             "%s -c '%s' -o '%s' %s -I '%s/TargetDevice/Lego/EV3/API/include' 2>&1",
-             (dot != NULL && strcmp(dot, ".c") == 0) ? "gcc" : "g++",
-             source, object, isDebug ? "-g -O0" : "-O2", engineDir);
+             "%s -c '%s' %s%s%s %s -I '%s/TargetDevice/Lego/EV3/API/include' 2>&1",
+             (dot != NULL && strcmp(dot, ".c") == 0) ? "gcc" : "g++", source,
+             isHeader ? "-fsyntax-only" : "-o '", isHeader ? "" : object, isHeader ? "" : "'",
+             isDebug ? "-g -O0" : "-O2", engineDir);
     if (Engine_Run(command, &g_TextCompile, 0) != 0)
         return ERR_COMPILE_PROCESS;
+    if (isHeader)
+        return ERR_OK;
+    snprintf(entry, sizeof(entry), "%s\t%s", g_ProjectName, object);
+    for (i = 0; i < g_ObjectCount && strcmp(g_Objects[i], entry) != 0; i++)
+        ;
+    if (i == g_ObjectCount)
+    {
+        g_Objects = realloc(g_Objects, (g_ObjectCount + 1) * sizeof(char *));
+        g_Objects[g_ObjectCount++] = strdup(entry);
+    }
     return ERR_OK;
 }
 
@@ -355,13 +375,27 @@ int Exp_Build_GetText_Compile(int inTargetDeviceType, char *outText, unsigned in
 
 int Exp_Build_Link(int inTargetDeviceType, int isDebug)
 {
-    char command[4 * PATH_SIZE];
+    size_t nameLength = strlen(g_ProjectName), length;
+    char *command = malloc(4 * PATH_SIZE);
+    int i, result = ERR_OK;
     (void)inTargetDeviceType;
-    snprintf(command, sizeof(command), "cd '%s' && g++ %s -o '%s/%s' *.o 2>&1",
+    snprintf(command, 4 * PATH_SIZE, "cd '%s' && g++ %s -o '%s/%s'",
              g_IntermediateDir, isDebug ? "-g" : "", g_OutputDir, g_OutputFile);
+    for (i = 0; i < g_ObjectCount; i++)
+    {
+        if (strncmp(g_Objects[i], g_ProjectName, nameLength) != 0 || g_Objects[i][nameLength] != '\t')
+            continue;
+        length = strlen(command);
+        command = realloc(command, length + strlen(g_Objects[i]) + 8);
+        sprintf(command + length, " '%s'", g_Objects[i] + nameLength + 1);
+    }
+    length = strlen(command);
+    command = realloc(command, length + 8);
+    strcpy(command + length, " 2>&1");
     if (Engine_Run(command, &g_TextLink, 1) != 0)
-        return ERR_LINK_PROCESS;
-    return ERR_OK;
+        result = ERR_LINK_PROCESS;
+    free(command);
+    return result;
 }
 
 int Exp_Build_GetText_Link(int inTargetDeviceType, char *outText, unsigned int *ioLen, unsigned int *outErr, unsigned int *outWarn)

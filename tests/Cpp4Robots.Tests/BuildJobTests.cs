@@ -26,6 +26,12 @@ public class BuildJobTests
             string sOutput = ide.Send("select EV3Hello/source/motor.cpp", "compile-selected", "wait");
             Assert.Contains("[Status] Compile : " + Path.Combine(ide.m_Dir, "EV3Hello/source/motor.cpp"), sOutput);
             Assert.True(File.Exists(Path.Combine(ide.m_Dir, "Debug/motor.o")));
+
+            // A header is checked, and leaves the objects of the next Build alone.
+            ide.Send("build", "wait");
+            sOutput = ide.Send("select EV3Hello/source/motor.h", "compile-selected", "wait");
+            Assert.Contains("[Status] Compile : " + Path.Combine(ide.m_Dir, "EV3Hello/source/motor.h"), sOutput);
+            Assert.Contains("Build finished(Errors: 0, Warnings: 0)", ide.Send("build", "wait"));
         }
     }
 
