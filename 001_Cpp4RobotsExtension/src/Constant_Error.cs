@@ -85,6 +85,7 @@ static class Constant_Error
 			case ERR_DLG_FILEEXPLORER_FAILED : errText = "Dialog File Explorer failed"; break;
 			case ERR_DLG_EV3SETTINGS_FAILED  : errText = "Dialog EV3 Settings failed"; break;
 			case ERR_DLG_BTDEVICES_FAILED    : errText = "Dialog Bluetooth Devices failed"; break;
+			case ERR_DLG_BTDEVICES_OPENED    : errText = "Dialog Bluetooth Devices failed, because device is already opened"; break;
 		}
 
 

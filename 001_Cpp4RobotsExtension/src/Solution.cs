@@ -150,10 +150,16 @@ class Solution : AsyncPackage
                 {
                     sFile.m_Type = C_File.E_FileType.FileType_None;
                 }
-                // FileInfo.Length throws FileNotFoundException when the item's file is not on
-                // disk.
-                sFile.m_Size    = new FileInfo(sFile.m_PathName).Length;
-                sFile.Set_Hash();                                   //Set this file hash value
+                // An item whose file is not on disk is skipped.
+                try
+                {
+                    sFile.m_Size    = new FileInfo(sFile.m_PathName).Length;
+                    sFile.Set_Hash();                               //Set this file hash value
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
 
                 //Add files into files list
                 outFiles.Add(sFile);

@@ -38,7 +38,7 @@ class Window_Output : AsyncPackage
     //**********************************************************************************************
     public bool Write(string inTextLine, bool isBeforeClear)
     {
-        if (m_Pane == null)
+        if ((m_Pane == null) && (CreatePane() == false))
         {
             return false;
         }
@@ -99,11 +99,15 @@ class Window_Output : AsyncPackage
 
         // Use the build pane to view Cpp4Robots information from compiler.
         Guid guidBuildOutputPane = Microsoft.VisualStudio.VSConstants.GUID_BuildOutputWindowPane;
-        // GetPane fails when the Build pane does not exist yet. m_Pane then stays null, so Write
-        // returns false.
+        // GetPane fails while the Build pane does not exist yet, before the first build of the
+        // session; the pane is then created here.
         if (outputWindow.GetPane(ref guidBuildOutputPane, out m_Pane) != Microsoft.VisualStudio.VSConstants.S_OK)
         {
-            return false;
+            outputWindow.CreatePane(ref guidBuildOutputPane, "Build", 1, 0);
+            if (outputWindow.GetPane(ref guidBuildOutputPane, out m_Pane) != Microsoft.VisualStudio.VSConstants.S_OK)
+            {
+                return false;
+            }
         }
         return true;
     }

@@ -18,6 +18,11 @@ internal class Window_StatusBar : AsyncPackage
     private IVsStatusbar m_StatusBar = null;
 
     /// <summary>
+    /// field: m_ProgressCookie
+    /// </summary>
+    private uint m_ProgressCookie = 0;
+
+    /// <summary>
     /// Constructor
     /// </summary>
 
@@ -74,12 +79,13 @@ internal class Window_StatusBar : AsyncPackage
 
         try
         {
-            // A zero cookie asks the shell for a new progress session on each call; the value is
-            // not kept between calls.
-            uint cookies_id = 0;
+            // The cookie keeps the calls in one progress session; 0 percent ends that session, and
+            // the next call starts a new one.
             // The total is fixed at 100, so inPercent is read as a percentage, e.g. 45 fills 45 of
             // 100 steps.
-            m_StatusBar.Progress(ref cookies_id, 1, inText, inPercent, 100);
+            m_StatusBar.Progress(ref m_ProgressCookie, (inPercent > 0) ? 1 : 0, inText, inPercent, 100);
+            if (inPercent == 0)
+                m_ProgressCookie = 0;
         }
         catch (Exception)
         {

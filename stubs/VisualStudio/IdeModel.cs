@@ -346,9 +346,18 @@ class IdeDte : DTE, DTE2, ToolWindows, UIHierarchy
 
 class IdeWindows : IVsOutputWindow, IVsOutputWindowPane, IVsStatusbar
 {
+    // The Build pane does not exist until it is created, as before a session's first build.
+    private bool m_isBuildPane;
+
+    public int CreatePane(ref Guid rguidPane, string pszPaneName, int fInitVisible, int fClearWithSolution)
+    {
+        m_isBuildPane |= (rguidPane == VSConstants.GUID_BuildOutputWindowPane);
+        return VSConstants.S_OK;
+    }
+
     public int GetPane(ref Guid rguidPane, out IVsOutputWindowPane ppPane)
     {
-        ppPane = (rguidPane == VSConstants.GUID_BuildOutputWindowPane) ? this : null;
+        ppPane = (m_isBuildPane && rguidPane == VSConstants.GUID_BuildOutputWindowPane) ? this : null;
         return (ppPane != null) ? VSConstants.S_OK : -2147467259;   // E_FAIL
     }
 

@@ -53,6 +53,12 @@ public class BrickJobTests
             Assert.Contains("[Status] Download OK", sOutput);
             Assert.True(File.Exists(Path.Combine(ProjectOnBrick(ide), "EV3Hello")));
             Assert.Equal(File.ReadAllText(Path.Combine(ide.m_Dir, "EV3Hello/hello.rsf")), File.ReadAllText(Path.Combine(ProjectOnBrick(ide), "hello.rsf")));
+
+            // A resource missing on disk fails the download.
+            File.Delete(Path.Combine(ide.m_Dir, "EV3Hello/hello.rsf"));
+            sOutput = ide.Send("download", "wait");
+            Assert.Contains("[MessageBox] Download Application Error!: Command Upload File failed", sOutput);
+            Assert.DoesNotContain("Download OK", sOutput);
         }
     }
 

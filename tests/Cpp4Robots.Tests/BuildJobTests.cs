@@ -32,6 +32,10 @@ public class BuildJobTests
             sOutput = ide.Send("select EV3Hello/source/motor.h", "compile-selected", "wait");
             Assert.Contains("[Status] Compile : " + Path.Combine(ide.m_Dir, "EV3Hello/source/motor.h"), sOutput);
             Assert.Contains("Build finished(Errors: 0, Warnings: 0)", ide.Send("build", "wait"));
+
+            // A selected item whose file is missing on disk is left out.
+            File.Delete(Path.Combine(ide.m_Dir, "EV3Hello/source/motor.cpp"));
+            Assert.DoesNotContain("Compile started", ide.Send("select EV3Hello/source/motor.cpp", "compile-selected", "wait"));
         }
     }
 
@@ -82,6 +86,10 @@ public class BuildJobTests
 
             // A file with errors compiles again at the next build, though it did not change.
             Assert.Contains(">  " + Path.Combine(ide.m_Dir, "EV3Hello/source/motor.cpp"), ide.Send("build", "wait"));
+
+            // A source missing on disk is an error of the compiler.
+            File.Delete(Path.Combine(ide.m_Dir, "EV3Hello/source/main.cpp"));
+            Assert.Contains("main.cpp: No such file or directory", ide.Send("build", "wait"));
         }
     }
 
@@ -98,6 +106,11 @@ public class BuildJobTests
             Assert.Contains("========== Rebuild finished(Errors: 0, Warnings: 0) ==========", sOutput);
             Assert.False(File.Exists(Path.Combine(ide.m_Dir, "Debug/stale.txt")));
             Assert.True(File.Exists(Path.Combine(ide.m_Dir, "Debug/EV3Hello")));
+
+            // A file with errors in a rebuild compiles again at the next build.
+            File.AppendAllText(Path.Combine(ide.m_Dir, "EV3Hello/source/motor.cpp"), "int broken( { return 0; }\n");
+            ide.Send("rebuild", "wait");
+            Assert.Contains(">  " + Path.Combine(ide.m_Dir, "EV3Hello/source/motor.cpp"), ide.Send("build", "wait"));
         }
     }
 }

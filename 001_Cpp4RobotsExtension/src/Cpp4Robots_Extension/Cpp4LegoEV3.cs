@@ -656,8 +656,14 @@ namespace Cpp4Robots_Extension
                     tmpType.m_Name = inProjectItem.Properties.Item("Name").Value.ToString();
                     tmpType.m_PathName = inProjectItem.Properties.Item("FullPath").Value.ToString();
                     tmpType.m_Type = C_File.Get_FileType(tmpType.m_Name);
-                    tmpType.m_Size = (new FileInfo(tmpType.m_PathName)).Length;
-                    tmpType.Set_Hash();
+                    // A file missing on disk is still passed on, so the download reports it.
+                    try
+                    {
+                        tmpType.m_Size = (new FileInfo(tmpType.m_PathName)).Length;
+                        tmpType.Set_Hash();
+                    }
+                    catch (Exception)
+                    { }
                     tmpType.m_ChangeMark = 0;
                     tmpType.m_isChange = false;
                     outTypeFiles.Add(tmpType);
@@ -734,8 +740,14 @@ namespace Cpp4Robots_Extension
                         tmpType.m_Name = inProjectItem.Properties.Item("Name").Value.ToString();
                         tmpType.m_PathName = inProjectItem.Properties.Item("FullPath").Value.ToString();
                         tmpType.m_Type = C_File.Get_FileType(tmpType.m_Name);
-                        tmpType.m_Size = (new FileInfo(tmpType.m_PathName)).Length;
-                        tmpType.Set_Hash();
+                        // A source missing on disk is still compiled, so the compiler reports it.
+                        try
+                        {
+                            tmpType.m_Size = (new FileInfo(tmpType.m_PathName)).Length;
+                            tmpType.Set_Hash();
+                        }
+                        catch (Exception)
+                        { }
                         tmpType.m_ChangeMark = 0;
                         tmpType.m_isChange = false;
 
@@ -1034,8 +1046,9 @@ namespace Cpp4Robots_Extension
                 if (inBuildType == E_BuildType.BuildType_Rebuild)
                 {
                     // The mark stamped here is the TickCount set in cmd_Rebuild just before
-                    // RebuildProject is called. All files in one rebuild share that mark.
-                    iFile.m_ChangeMark = m_SrcFiles[m_CurrentProjectName].GetCurrentMark();
+                    // RebuildProject is called. All files in one rebuild share that mark, except a
+                    // file with compile errors, which keeps mark 0 so the next build compiles it.
+                    iFile.m_ChangeMark = (tmpErrors2 > 0) ? 0 : m_SrcFiles[m_CurrentProjectName].GetCurrentMark();
                     iFile.m_isChange = true;
                     m_SrcFiles[m_CurrentProjectName].Add(iFile.m_PathName, iFile);
 
@@ -1451,7 +1464,7 @@ namespace Cpp4Robots_Extension
             }
 
             // The download is polled until the progress reaches 100 or turns negative. A negative
-            // value also ends the loop, and the status bar then reports success.
+            // value is an error code, reported like a failed start of the download.
             int progressPercent;
             do
             {
@@ -1466,6 +1479,22 @@ namespace Cpp4Robots_Extension
                     VsShellUtilities.ShowMessageBox(
                         this.ServiceProvider,
                         "Internal Error",
+                        "Download Application Error!",
+                        OLEMSGICON.OLEMSGICON_CRITICAL,
+                        OLEMSGBUTTON.OLEMSGBUTTON_OK,
+                        OLEMSGDEFBUTTON.OLEMSGDEFBUTTON_FIRST);
+                    m_isWorking = false;
+
+                    return;
+                }
+
+                if (progressPercent < 0)
+                {
+                    m_Wnd_StatusBar.SetProgressBar_Percent("Download", 0);
+
+                    VsShellUtilities.ShowMessageBox(
+                        this.ServiceProvider,
+                        Constant_Error.GetErrorText(progressPercent),
                         "Download Application Error!",
                         OLEMSGICON.OLEMSGICON_CRITICAL,
                         OLEMSGBUTTON.OLEMSGBUTTON_OK,

@@ -349,15 +349,19 @@ namespace Cpp4Robots_Extension
                     {
                         // The entered path is stored in the same machine key that Set_EngineDir
                         // reads for this bitness. Writing under HKEY_LOCAL_MACHINE can throw
-                        // without elevation.
-                        if (Environment.Is64BitProcess == true)
+                        // without elevation; the path is then only used for this session.
+                        try
                         {
-                            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\MeltaRix\Cpp4Robots\Engine", "InstallDir", m_Cpp4RobotsEngine_Dir);
+                            if (Environment.Is64BitProcess == true)
+                            {
+                                Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\MeltaRix\Cpp4Robots\Engine", "InstallDir", m_Cpp4RobotsEngine_Dir);
+                            }
+                            else
+                            {
+                                Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MeltaRix\Cpp4Robots\Engine", "InstallDir", m_Cpp4RobotsEngine_Dir);
+                            }
                         }
-                        else
-                        {
-                            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MeltaRix\Cpp4Robots\Engine", "InstallDir", m_Cpp4RobotsEngine_Dir);
-                        }
+                        catch (Exception) { }
                     }
                     // The loop retries the DLL test with the path the user entered.
                     continue;
@@ -588,7 +592,7 @@ namespace Cpp4Robots_Extension
             if (is64bit == true)
                 m_Cpp4RobotsEngine_Dir = @"C:\Program Files\MeltaRix\Cpp4Robots";
             else
-                m_Cpp4RobotsEngine_Dir = @"C:\Program Files(x86)\JSiebSW\Cpp4Robots";
+                m_Cpp4RobotsEngine_Dir = @"C:\Program Files (x86)\MeltaRix\Cpp4Robots";
         }
     }
 }

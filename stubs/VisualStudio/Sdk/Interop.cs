@@ -73,6 +73,7 @@ namespace Microsoft.VisualStudio.Shell.Interop
 
     public interface IVsOutputWindow
     {
+        int CreatePane(ref Guid rguidPane, string pszPaneName, int fInitVisible, int fClearWithSolution);
         int GetPane(ref Guid rguidPane, out IVsOutputWindowPane ppPane);
     }
 
