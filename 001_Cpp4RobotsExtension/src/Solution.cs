@@ -296,11 +296,11 @@ class Solution : AsyncPackage
                     {
                         // Either slash style counts as already present, and the check ignores
                         // case, so the folder is never added twice.
-                        if (tmp3.ToLower().Contains("targetdevice\\lego\\ev3\\api\\include"))
+                        if (tmp3.ToLower().Contains(Constant_Directory_IncludeHeader.IncludeHeader_LegoEV3_1))
                         {
                             isExisted = true;
                         }
-                        else if (tmp3.ToLower().Contains("targetdevice/lego/ev3/api/include"))
+                        else if (tmp3.ToLower().Contains(Constant_Directory_IncludeHeader.IncludeHeader_LegoEV3_2))
                         {
                             isExisted = true;
                         }

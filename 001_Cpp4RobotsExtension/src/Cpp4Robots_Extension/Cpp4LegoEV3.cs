@@ -150,17 +150,17 @@ namespace Cpp4Robots_Extension
         }
 
         /// <summary>
-        /// The native engine calls back with 1 to request a connect and 2 to request a disconnect.
-        /// Other values are ignored.
+        /// The native engine calls back to request a connect or a disconnect. Other values are
+        /// ignored.
         /// </summary>
         private void Event_Engine_LegoEV3(int inCallbackType)
         {
            switch (inCallbackType)
            {
-                case 1:
+                case Constant_CallbackType.E_CallbackType_Device_LegoEV3_Connect:
                     cmd_Connect();
                     break;
-                case 2:
+                case Constant_CallbackType.E_CallbackType_Device_LegoEV3_Disconnect:
                     cmd_Disconnect();
                     break;          
            }
@@ -175,10 +175,10 @@ namespace Cpp4Robots_Extension
             if (m_isCall_BasicSetting) { return; }
 
             int result;
-            result = DLL_Cpp4Robots.Exp_BasicSetting(1, m_Parent.get_HWND_VisualStudio_Main(), m_EventEngine);
-            // The setup still counts as done after a -500 result. The user is only warned, and
-            // later commands do not retry.
-            if (result == -500)
+            result = DLL_Cpp4Robots.Exp_BasicSetting(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, m_Parent.get_HWND_VisualStudio_Main(), m_EventEngine);
+            // The setup still counts as done after a Java installation error. The user is only
+            // warned, and later commands do not retry.
+            if (result == Constant_Error.ERR_JAVAINSTALLED)
             {
                 VsShellUtilities.ShowMessageBox(
                     this.ServiceProvider,
@@ -189,7 +189,7 @@ namespace Cpp4Robots_Extension
                     OLEMSGDEFBUTTON.OLEMSGDEFBUTTON_FIRST);
             }
 
-            // Any result other than -500 is not checked, and the flag is set anyway.
+            // Any other result is not checked, and the flag is set anyway.
             m_isCall_BasicSetting = true;
         }
 
@@ -251,13 +251,13 @@ namespace Cpp4Robots_Extension
             {
                 StringBuilder sb;
 
-                if (DLL_Cpp4Robots.Exp_SetProjectName(1, m_Project.Name) != 0) { return false; }
+                if (DLL_Cpp4Robots.Exp_SetProjectName(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, m_Project.Name) != 0) { return false; }
 
                 sb = new StringBuilder(m_Project.FullName);
                 // PathRemoveFileSpec strips the project file name, leaving its folder. For
                 // example, C:\Sln\Proj\Proj.vcxproj becomes C:\Sln\Proj.
                 DLL_Shlwapi.PathRemoveFileSpec(sb);
-                if (DLL_Cpp4Robots.Exp_SetProjectDir(1, sb.ToString()) != 0) { return false; }
+                if (DLL_Cpp4Robots.Exp_SetProjectDir(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, sb.ToString()) != 0) { return false; }
 
                 m_CurrentProjectName = m_Project.Name;
             }
@@ -266,9 +266,9 @@ namespace Cpp4Robots_Extension
             // after the active configuration. For example, C:\Sln\Proj\ with Debug gives
             // C:\Sln\Proj\..\Debug.
             String tmp_OutDir = tmp_ProjectDir + @"..\" + m_Project.ConfigurationManager.ActiveConfiguration.ConfigurationName;
-            DLL_Cpp4Robots.Exp_Build_SetOutputDir(1, tmp_OutDir);
-            DLL_Cpp4Robots.Exp_Build_SetIntermediateDir(1, tmp_OutDir);
-            DLL_Cpp4Robots.Exp_Build_SetOutputFile(1, m_Project.Name);
+            DLL_Cpp4Robots.Exp_Build_SetOutputDir(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, tmp_OutDir);
+            DLL_Cpp4Robots.Exp_Build_SetIntermediateDir(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, tmp_OutDir);
+            DLL_Cpp4Robots.Exp_Build_SetOutputFile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, m_Project.Name);
 
             // One source map is kept per project name. It is created here, on first use, so the
             // build code can index m_SrcFiles without a key check.
@@ -283,7 +283,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_OpenDevice(1);
+                result = DLL_Cpp4Robots.Exp_OpenDevice(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch(Exception)
             {
@@ -298,16 +298,16 @@ namespace Cpp4Robots_Extension
                 return false;
             }
 
-            // Results 0 and 1 both count as connected. Result 1 also shows its error text as a
-            // warning after the buttons have switched.
-            if ((result == 0) || (result == 1))
+            // OK and the missing SD card warning both count as connected. The warning also shows
+            // its error text after the buttons have switched.
+            if ((result == Constant_Error.ERR_OK) || (result == Constant_Error.ERR_OK_NOT_SDCARD))
                 {
                     m_Wnd_StatusBar.Write("Connect to EV3 Brick!", true);
 
                     m_isConnect = true;
                     this.switch_MenuCmdButton();
 
-                    if (result == 1)
+                    if (result == Constant_Error.ERR_OK_NOT_SDCARD)
                     {
                         VsShellUtilities.ShowMessageBox(
                             this.ServiceProvider,
@@ -320,8 +320,9 @@ namespace Cpp4Robots_Extension
                     return true;
                 }
           
-           // A -821 result returns success without changing m_isConnect or the menu buttons.
-           if (result == -821)
+           // A device already opened returns success without changing m_isConnect or the menu
+           // buttons.
+           if (result == Constant_Error.ERR_DLG_BTDEVICES_OPENED)
            {
                 return true;
            }
@@ -347,7 +348,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_CloseDevice(1);
+                result = DLL_Cpp4Robots.Exp_CloseDevice(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch(Exception)
             {
@@ -430,7 +431,7 @@ namespace Cpp4Robots_Extension
             m_Wnd_Output.Write(tmpStr, false);
             try
             {
-                result = DLL_Cpp4Robots.Exp_Build_CompileFile(1, inSrcFile, isDebug);
+                result = DLL_Cpp4Robots.Exp_Build_CompileFile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, inSrcFile, isDebug);
             }
             catch(Exception)
             {
@@ -481,7 +482,7 @@ namespace Cpp4Robots_Extension
                 {
                     // The first call passes a null buffer so that msgLen returns the size to
                     // allocate. The second call then fills a StringBuilder of that capacity.
-                    result = DLL_Cpp4Robots.Exp_Build_GetText_Compile(1, null, ref msgLen, ref errors, ref warnings);
+                    result = DLL_Cpp4Robots.Exp_Build_GetText_Compile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, null, ref msgLen, ref errors, ref warnings);
                 }
                 catch (Exception)
                 {
@@ -513,7 +514,7 @@ namespace Cpp4Robots_Extension
 
                     try
                     {
-                        DLL_Cpp4Robots.Exp_Build_GetText_Compile(1, build_msg, ref msgLen, ref errors, ref warnings);
+                        DLL_Cpp4Robots.Exp_Build_GetText_Compile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, build_msg, ref msgLen, ref errors, ref warnings);
                     }
                     catch(Exception)
                     {
@@ -836,7 +837,7 @@ namespace Cpp4Robots_Extension
             int result;
             // The previous output file is cleaned first, so a failed compile or link cannot leave
             // an older binary that looks current.
-            DLL_Cpp4Robots.Exp_Build_CleanOutputFile(1);
+            DLL_Cpp4Robots.Exp_Build_CleanOutputFile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
 
            // Status bar - Write
             String Info = String.Empty;
@@ -900,8 +901,8 @@ namespace Cpp4Robots_Extension
                 {
                     // Each source file's old output is cleaned before it is compiled, so stale
                     // object code is never linked after a failed compile.
-                    DLL_Cpp4Robots.Exp_Build_CleanSourceFile(1, iFile.m_PathName);
-                    result = DLL_Cpp4Robots.Exp_Build_CompileFile(1, iFile.m_PathName, isDebug);
+                    DLL_Cpp4Robots.Exp_Build_CleanSourceFile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, iFile.m_PathName);
+                    result = DLL_Cpp4Robots.Exp_Build_CompileFile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, iFile.m_PathName, isDebug);
                 }
                 catch (Exception)
                 {
@@ -959,7 +960,7 @@ namespace Cpp4Robots_Extension
                     
                     try
                     {
-                        result = DLL_Cpp4Robots.Exp_Build_GetText_Compile(1, null, ref msgLen, ref errors, ref warnings);
+                        result = DLL_Cpp4Robots.Exp_Build_GetText_Compile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, null, ref msgLen, ref errors, ref warnings);
                     }
                     catch (Exception)
                     {
@@ -988,7 +989,7 @@ namespace Cpp4Robots_Extension
 
                         try
                         {
-                            DLL_Cpp4Robots.Exp_Build_GetText_Compile(1, build_msg, ref msgLen, ref errors, ref warnings);
+                            DLL_Cpp4Robots.Exp_Build_GetText_Compile(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, build_msg, ref msgLen, ref errors, ref warnings);
                         }
                         catch (Exception)
                         {
@@ -1085,7 +1086,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_Build_Link(1, isDebug);
+                result = DLL_Cpp4Robots.Exp_Build_Link(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, isDebug);
             }
             catch (Exception)
             {
@@ -1118,7 +1119,7 @@ namespace Cpp4Robots_Extension
 
                     try
                     {
-                        result = DLL_Cpp4Robots.Exp_Build_GetText_Link(1, null, ref msgLen, ref tmpErrors2, ref tmpWarnings2);
+                        result = DLL_Cpp4Robots.Exp_Build_GetText_Link(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, null, ref msgLen, ref tmpErrors2, ref tmpWarnings2);
                     }
                     catch (Exception)
                     {
@@ -1148,7 +1149,7 @@ namespace Cpp4Robots_Extension
 
                         try
                         {
-                            DLL_Cpp4Robots.Exp_Build_GetText_Link(1, build_msg, ref msgLen, ref tmpErrors2, ref tmpWarnings2);
+                            DLL_Cpp4Robots.Exp_Build_GetText_Link(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, build_msg, ref msgLen, ref tmpErrors2, ref tmpWarnings2);
                         }
                         catch (Exception)
                         {
@@ -1433,7 +1434,7 @@ namespace Cpp4Robots_Extension
             
             try
             {
-                result = DLL_Cpp4Robots.Exp_DownloadFiles_ProjectOutput(1, tmpPaths, (uint)tmpPaths.Length);
+                result = DLL_Cpp4Robots.Exp_DownloadFiles_ProjectOutput(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, tmpPaths, (uint)tmpPaths.Length);
             }
             catch (Exception)
             {
@@ -1472,7 +1473,7 @@ namespace Cpp4Robots_Extension
                 
                 try
                 {
-                    progressPercent = DLL_Cpp4Robots.Exp_GetProgress(1, 1);
+                    progressPercent = DLL_Cpp4Robots.Exp_GetProgress(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, Constant_ProgressType.E_ProgressType_Download);
                 }
                 catch (Exception)
                 {
@@ -1543,7 +1544,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_RunApplication(1);
+                result = DLL_Cpp4Robots.Exp_RunApplication(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch (Exception)
             {
@@ -1600,7 +1601,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_StopApplication(1);
+                result = DLL_Cpp4Robots.Exp_StopApplication(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch (Exception)
             {
@@ -1658,7 +1659,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_DeleteApplicationFiles(1);
+                result = DLL_Cpp4Robots.Exp_DeleteApplicationFiles(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch (Exception)
             {
@@ -1692,7 +1693,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_DlgFileExplorer(1);
+                result = DLL_Cpp4Robots.Exp_DlgFileExplorer(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch (Exception)
             {
@@ -1725,7 +1726,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_DlgSettings(1);
+                result = DLL_Cpp4Robots.Exp_DlgSettings(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch (Exception)
             {
@@ -1758,7 +1759,7 @@ namespace Cpp4Robots_Extension
 
             try
             {
-                result = DLL_Cpp4Robots.Exp_DocumentationRun(1);
+                result = DLL_Cpp4Robots.Exp_DocumentationRun(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3);
             }
             catch (Exception)
             {
