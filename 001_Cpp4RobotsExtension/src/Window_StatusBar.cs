@@ -53,11 +53,11 @@ internal class Window_StatusBar : AsyncPackage
         {
             // Output is unfrozen before the text changes and frozen again afterwards, so other
             // writers cannot replace this text until the next call.
-            m_StatusBar.FreezeOutput((int)0);
+            m_StatusBar.FreezeOutput(0);
             if (isBeforeClear == true)
                 m_StatusBar.Clear();
             m_StatusBar.SetText(inText);
-            m_StatusBar.FreezeOutput((int)1);
+            m_StatusBar.FreezeOutput(1);
         }
         catch (Exception)
         {

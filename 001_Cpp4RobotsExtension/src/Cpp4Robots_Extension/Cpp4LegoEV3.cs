@@ -174,8 +174,7 @@ namespace Cpp4Robots_Extension
         {
             if (m_isCall_BasicSetting) { return; }
 
-            int result;
-            result = DLL_Cpp4Robots.Exp_BasicSetting(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, m_Parent.get_HWND_VisualStudio_Main(), m_EventEngine);
+            int result = DLL_Cpp4Robots.Exp_BasicSetting(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, m_Parent.get_HWND_VisualStudio_Main(), m_EventEngine);
             // The setup still counts as done after a Java installation error. The user is only
             // warned, and later commands do not retry.
             if (result == Constant_Error.ERR_JAVAINSTALLED)
@@ -215,7 +214,7 @@ namespace Cpp4Robots_Extension
                     Projects projects = m_DTE.Solution.Projects;
                     if (projects.Count == 0) { return false; }
 
-                    m_Project = (Project)projects.Item(1);
+                    m_Project = projects.Item(1);
                 }
                 else
                 {
@@ -227,7 +226,7 @@ namespace Cpp4Robots_Extension
                 Projects projects = m_DTE.Solution.Projects;
                 if (projects.Count == 0) { return false; }
 
-                m_Project = (Project)projects.Item(1);
+                m_Project = projects.Item(1);
             }
 
             // The solution directory is filled in only once and is shared by all C_File instances

@@ -10,13 +10,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 using Task = System.Threading.Tasks.Task;
 
 using IServiceProvider = System.IServiceProvider;
-using Registry = Microsoft.Win32.Registry;
-using RegistryView = Microsoft.Win32.RegistryView;
-using RegistryHive = Microsoft.Win32.RegistryHive;
-using _DTE = EnvDTE.DTE;
 using DTE = EnvDTE.DTE;
-using IVsSolutionEvents3 = Microsoft.VisualStudio.Shell.Interop.IVsSolutionEvents3;
-using IVsSolutionEvents = Microsoft.VisualStudio.Shell.Interop.IVsSolutionEvents;
 
 namespace Cpp4Robots_Extension
 {
@@ -144,9 +138,8 @@ namespace Cpp4Robots_Extension
             await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync(package.DisposalToken);
 
             // Create
-            object objDTE = await package.GetServiceAsync(typeof(_DTE));
-            DTE dte = objDTE as DTE;
-            OleMenuCommandService mcs = await package.GetServiceAsync((typeof(IMenuCommandService))) as OleMenuCommandService;
+            DTE dte = await package.GetServiceAsync(typeof(DTE)) as DTE;
+            OleMenuCommandService mcs = await package.GetServiceAsync(typeof(IMenuCommandService)) as OleMenuCommandService;
 
             // Any exception from the constructor leaves Instance null.
             Instance = new Cpp4Robots(package, dte, mcs);
@@ -397,12 +390,10 @@ namespace Cpp4Robots_Extension
                 return false;
             }
 
-            EnvDTE.Window window = null;
-            window = m_DTE.ActiveWindow;
+            EnvDTE.Window window = m_DTE.ActiveWindow;
             if (window != null)
             {
                 // 現在の ActiveWindow から親ウィンドウをたどる
-                nint hWnd = window.HWnd;
                 // This walks the linked frames up to the top-level IDE window, whose handle is
                 // later passed to the engine as the main window.
                 while(window.Type != EnvDTE.vsWindowType.vsWindowTypeMainWindow || window.LinkedWindowFrame != null)
@@ -412,7 +403,6 @@ namespace Cpp4Robots_Extension
                     {
                         break;
                     }
-                    hWnd = window.HWnd;
                 }
 
                 // main window
