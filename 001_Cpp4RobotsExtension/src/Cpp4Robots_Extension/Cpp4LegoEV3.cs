@@ -105,7 +105,7 @@ namespace Cpp4Robots_Extension
 
             // The ini path is built from the engine directory given by the parent, so Set_Parent
             // must run before Init.
-            String iniFilePath = m_Parent.get_Cpp4RobotsEngine_Dir() + "\\TargetDevice\\Lego\\EV3\\Lego_EV3.ini";
+            String iniFilePath = m_Parent.Get_Cpp4RobotsEngine_Dir() + "\\TargetDevice\\Lego\\EV3\\Lego_EV3.ini";
 
             StringBuilder sb = new StringBuilder(255);
             // Autoconnect happens only when the ini value is non-empty and begins with y or Y. A
@@ -174,7 +174,7 @@ namespace Cpp4Robots_Extension
         {
             if (m_isCall_BasicSetting) { return; }
 
-            int result = DLL_Cpp4Robots.Exp_BasicSetting(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, m_Parent.get_HWND_VisualStudio_Main(), m_EventEngine);
+            int result = DLL_Cpp4Robots.Exp_BasicSetting(Constant_TargetDeviceType.E_TargetDeviceType_LegoEV3, m_Parent.Get_HWND_VisualStudio_Main(), m_EventEngine);
             // The setup still counts as done after a Java installation error. The user is only
             // warned, and later commands do not retry.
             if (result == Constant_Error.ERR_JAVAINSTALLED)
@@ -780,9 +780,9 @@ namespace Cpp4Robots_Extension
 
         /// <summary>
         /// This collects only the project sources that the per-project map reports as changed. With
-        /// isAddToScrFiles true, the map is also updated as a side effect.
+        /// isAddToSrcFiles true, the map is also updated as a side effect.
         /// </summary>
-        private bool Get_SourceFilesChanged_Project(ref List<C_File> outSrcFiles, bool isAddToScrFiles)
+        private bool Get_SourceFilesChanged_Project(ref List<C_File> outSrcFiles, bool isAddToSrcFiles)
         {
             C_Utils_Directory.Clear_FileInfo_SolutionDir();
 
@@ -796,7 +796,7 @@ namespace Cpp4Robots_Extension
             foreach (C_File iFile in tmpSrcFiles)
             {
                 // compare and check file for changing marks
-                if (m_SrcFiles[m_CurrentProjectName].isFileChanged(iFile, isAddToScrFiles))
+                if (m_SrcFiles[m_CurrentProjectName].isFileChanged(iFile, isAddToSrcFiles))
                 {
                     outSrcFiles.Add(iFile);
                 }

@@ -293,17 +293,17 @@ namespace Cpp4Robots_Extension
         }
 
         /// <summary>
-        /// Funtion: get_HWND_VisualStudio_Main
+        /// Funtion: Get_HWND_VisualStudio_Main
         /// </summary>
-        public nint get_HWND_VisualStudio_Main()
+        public nint Get_HWND_VisualStudio_Main()
         {
             return m_HWND_VisualStudio_Main;
         }
 
         /// <summary>
-        /// Function: get_Cpp4RobotsEngine_Dir
+        /// Function: Get_Cpp4RobotsEngine_Dir
         /// </summary>
-        public string get_Cpp4RobotsEngine_Dir()
+        public string Get_Cpp4RobotsEngine_Dir()
         {
             return m_Cpp4RobotsEngine_Dir;
         }
